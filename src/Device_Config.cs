@@ -293,6 +293,7 @@ namespace Device_Config_Tool
         private void Start_WriteData(WriteButton butt)
         {
             TansferList = new List<TransferController>();
+            IsUpdate = false;
             Label_Total.Content = "";
             ProgressBar_Total.Value = 0;
             ProgressBar_Total.Maximum = 0;

@@ -85,6 +85,13 @@ namespace Device_Config_Tool
         public string SwitchInput_Name = "SwitchInput";
         public int SwitchInput_ADDR = 0xffff;
     }
+    public class Delay
+    {
+        public int Delay_Name_Size = 0;
+        public string Delay_Name = "Delay";
+        public int Delay_ADDR = 0xffff;
+        public int Delay_MAX = 0;
+    }
     public class Switch
     {
         public int Switch_Name_Size = 0;

@@ -42,7 +42,7 @@ namespace Device_Config_Tool
 
         public Proj DeserializeProject()
         {
-            Proj project = new Proj();
+            Proj project = null;
             string path = null;
 
             /// libreri e oggetti necessari x deserializzazione.
