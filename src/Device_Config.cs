@@ -118,6 +118,7 @@ namespace Device_Config_Tool
                             break;
                     }
                     MessageBox.Show("Wrong file.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    Update = null;
                 }
             }
         }
@@ -218,6 +219,7 @@ namespace Device_Config_Tool
                         break;
                 }
                 MessageBox.Show("Wrong file.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                Update = null;
             }
         }
 
@@ -328,7 +330,7 @@ namespace Device_Config_Tool
             {
                 if(CheckBox_FW_Enable.IsChecked == true)
                 {
-                    if (Update == null || Update.Data == null)
+                    if (Update == null || Update.Data == null || !Update.Name.Contains(DevType.ToString()))
                     {
                         MessageBox.Show("Update are not configured.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
