@@ -470,14 +470,14 @@ namespace Device_Config_Tool
             /// size: dimensione dell array in output.
 
             string[] s = str.Split(',');    ///      elementi str di tipo string da convertire in singoli valori di tipo byte
-            byte[] dm = new byte[size];
+            byte[] bytes = new byte[size];
 
             /// Assegna i valori degli array di stringhe ai valori dell'array di byte.
             for (int j = 0; j < size; ++j)
             {
-                dm[j] = Convert.ToByte(s[j].Replace(" ", ""), 16);
+                bytes[j] = Convert.ToByte(s[j].Replace(" ", ""), 16);
             }
-            return dm;      /// restituisce l'array di byte corrispondente alla stringa di input.
+            return bytes;      /// restituisce l'array di byte corrispondente alla stringa di input.
         }
 
         private Volume ParseVolume(Module mod, int MaxNameLength)
@@ -567,15 +567,15 @@ namespace Device_Config_Tool
                     switchvalue.Switch_Name_Size = length;
                     switchvalue.Switch_Name = stringName.Substring(0, length);
 
-                    string temp = mod.Algorithm.Description;
+                    string description = mod.Algorithm.Description;
 
                     if (device == DeviceType.ADAU1701)
                     {
-                        if (temp.Contains("Mono( 2 )"))
+                        if (description.Contains("Mono( 2 )"))
                         {
                             switchvalue.Switch_ADDR = mod.Algorithm.ModuleParameter[0].Address;
                         }
-                        else if (temp.Contains("Stereo( 2 )"))
+                        else if (description.Contains("Stereo( 2 )"))
                         {
                             switchvalue.Switch_ADDR = mod.Algorithm.ModuleParameter[0].Address;
                         }
@@ -586,11 +586,11 @@ namespace Device_Config_Tool
                     }
                     else if (device == DeviceType.ADAU1452)
                     {
-                        if (temp.Contains("Mono( 2 )"))
+                        if (description.Contains("Mono( 2 )"))
                         {
                             switchvalue.Switch_ADDR = mod.Algorithm.ModuleParameter[0].Address;
                         }
-                        else if (temp.Contains("Stereo( 2 )"))
+                        else if (description.Contains("Stereo( 2 )"))
                         {
                             switchvalue.Switch_ADDR = mod.Algorithm.ModuleParameter[0].Address;
                         }
@@ -625,7 +625,7 @@ namespace Device_Config_Tool
                     string stringName = mod.CellName.Substring(start + 1, (mid - start - 1));
 
                     /// Contiene il tempo massimo del delay
-                    string stask = mod.CellName.Substring(mid + 1, (end - mid - 1));
+                    string stringMaxDelay = mod.CellName.Substring(mid + 1, (end - mid - 1));
 
 
                     /// Controllo di massimo numero di caratteri per il nome del delay
@@ -639,7 +639,7 @@ namespace Device_Config_Tool
                     /// Estrae il valore massimo del delay
                     int tempDelay;
 
-                    Int32.TryParse(stask, out tempDelay);
+                    Int32.TryParse(stringMaxDelay, out tempDelay);
                     tempDelay = (int)(tempDelay / 48.0 * 10.0);
 
                     if (tempDelay > MaxDelay)
